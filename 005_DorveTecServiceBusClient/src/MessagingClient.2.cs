@@ -10,6 +10,14 @@ namespace DorveTec.ServiceBus.Client
     /// </summary>
     public class MessagingClient<T> : MessagingClient
     {
+        /// <summary>
+        /// The client named by the routing section's defaultMessageClientName.
+        /// </summary>
+        public MessagingClient()
+            : base(MessageTypeRoutingConfiguration.Current.DefaultMessageClientName)
+        {
+        }
+
         public MessagingClient(string clientName)
             : base(clientName)
         {

@@ -56,9 +56,9 @@ namespace DorveTec.ServiceBus.Client
         /// timeout passes, whichever comes first; an error reply aborts with an exception and
         /// discards collected replies.
         /// </summary>
-        public IEnumerable<TResponse> SendScatterGather(TRequest message, int minimumResponses, Dictionary<string, object> properties = null)
+        public ScatterGatherResponses<TResponse> SendScatterGather(TRequest message, int minimumResponses, Dictionary<string, object> properties = null)
         {
-            var responses = new List<TResponse>();
+            var responses = new ScatterGatherResponses<TResponse>();
             Logger.Instance.Debug(string.Format("Starting send request response"));
             var messageType = GetMessageType(message);
             // A fresh session id per call keeps concurrent calls' replies apart on the shared
@@ -124,7 +124,7 @@ namespace DorveTec.ServiceBus.Client
 
                         // Checked only after an empty poll, so replies still flowing in keep being
                         // collected; with minimumResponses 0 the first idle second ends the call.
-                        if (responses.Count >= minimumResponses)
+                        if (responses.NoResponses >= minimumResponses)
                         {
                             Logger.Instance.Debug(string.Format("There is nothing else on the queue and we will return what we have"));
                             break;
@@ -180,7 +180,7 @@ namespace DorveTec.ServiceBus.Client
 
                         var responseObject = Serializer.Deserialize(stream, typeof(TResponse), format);
 
-                        responses.Add((TResponse)responseObject);
+                        responses.AddResponse((TResponse)responseObject);
                     }
                 }
             }

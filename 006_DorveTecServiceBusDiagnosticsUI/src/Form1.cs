@@ -145,7 +145,16 @@ namespace DorveTec.ServiceBus.DiagnosticsUI
 
         private void oneWayRoutingSuccessMessageButton_Click(object sender, EventArgs e)
         {
-            
+            string requestId = Guid.NewGuid().ToString();
+
+            var request = new OneWaySuccessMessage { MessageID = requestId };
+
+            // This client looks up the message type's RoutingKey in the routing section
+            var client = new SimpleServiceBusClient("RoutingClient");
+
+            client.Send(request);
+
+            MessageBox.Show(String.Format("Message {0} submitted", requestId));
         }
     }
 }

@@ -4,7 +4,6 @@ using Microsoft.ServiceBus;
 using Microsoft.ServiceBus.Messaging;
 using System.IO;
 using DorveTec.ServiceBus.Serialization;
-using DorveTec.ServiceBus.Filtering;
 using DorveTec.ServiceBus.Compression;
 using DorveTec.ServiceBus.Extensions;
 using DorveTec.ServiceBus.Exceptions;

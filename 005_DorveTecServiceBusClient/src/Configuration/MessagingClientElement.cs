@@ -52,5 +52,21 @@ namespace DorveTec.ServiceBus.Client.Configuration
         {
             get { return (string)this["responseQueue"]; }
         }
+
+        /// <summary>
+        /// When true, the routing key of the message type, from the routing section, goes out as the
+        /// RoutingKey property.
+        /// </summary>
+        [ConfigurationProperty("lookupMessageTypeRoutingKey", IsRequired = false, DefaultValue = false)]
+        public bool LookupMessageTypeRoutingKey
+        {
+            get { return (bool)this["lookupMessageTypeRoutingKey"]; }
+        }
+
+        [ConfigurationProperty("compressBody", IsRequired = false, DefaultValue = false)]
+        public bool CompressBody
+        {
+            get { return (bool)this["compressBody"]; }
+        }
     }
 }

@@ -43,7 +43,7 @@ namespace DorveTec.ServiceBus.Client.MEP
             var conectionString = ConfigurationManager.ConnectionStrings[Config.ConnectionString].ConnectionString;
             
             ConnectionString = conectionString;
-            Factory = MessagingFactoryManager.Instance.GetMessagingFactory(conectionString);
+            Factory = MessagingFactoryManager.GetMessagingFactory(conectionString);
             Sender = Factory.CreateMessageSender(Config.SendToMessagingEntity);
             Format = Config.SerializationFormat;
             Path = Config.SendToMessagingEntity;
@@ -57,7 +57,7 @@ namespace DorveTec.ServiceBus.Client.MEP
         public BaseMessagingClient(string connectionString, string path, SerializationFormat format = SerializationFormat.Json)
         {
             ConnectionString = connectionString;
-            Factory = MessagingFactoryManager.Instance.GetMessagingFactory(connectionString);
+            Factory = MessagingFactoryManager.GetMessagingFactory(connectionString);
             Sender = Factory.CreateMessageSender(path);
             Format = format;
             Path = path;

@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using Microsoft.ServiceBus.Messaging;
 
-namespace DorveTec.ServiceBus.Receiver
+namespace DorveTec.ServiceBus
 {
     /// <summary>
     /// Shares one MessagingFactory per connection string across all message processors.

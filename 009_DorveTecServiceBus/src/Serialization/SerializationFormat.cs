@@ -1,0 +1,11 @@
+namespace DorveTec.ServiceBus.Serialization
+{
+    public enum SerializationFormat
+    {
+        SoapMessageDataContract,
+        Json,
+        Binary,
+        UnicodeText,
+        Undefined
+    }
+}
