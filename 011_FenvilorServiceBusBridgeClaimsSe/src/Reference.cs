@@ -163,7 +163,8 @@ namespace Fenvilor.ServiceBus.Bridge.ClaimsServiceAgent {
         }
         
         public System.Threading.Tasks.Task<SubmitClaimResult> SubmitClaimAsync(SubmitClaimRequest SubmitClaimRequest) {
-            return base.Channel.SubmitClaimAsync(SubmitClaimRequest);
+            // Mono's WCF client does not run Task-returning operations, so the synchronous operation runs on a task.
+            return System.Threading.Tasks.Task.Run(() => this.Channel.SubmitClaim(SubmitClaimRequest));
         }
     }
     

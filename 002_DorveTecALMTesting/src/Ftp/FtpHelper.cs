@@ -147,16 +147,9 @@ namespace DorveTec.ALM.Testing.Ftp
 
                         using (Stream os = conn.OpenWrite(remoteFile, dataType))
                         {
-                            // The file is copied as text through a StreamReader and StreamWriter
-                            // with their default encoding, so the bytes sent may differ from the
-                            // source file even in Binary mode.
-                            var sw = new StreamWriter(os);
-                            var sr = new StreamReader(fs);
-                            sw.Write(sr.ReadToEnd());
-
-                            // Both the writer and the FTP stream are flushed before the stream is
-                            // disposed, so buffered text is sent.
-                            sw.Flush();
+                            // The file is copied byte for byte; the FTP stream is flushed before
+                            // it is disposed.
+                            fs.CopyTo(os);
                             os.Flush();
                         }
                     }
