@@ -29,6 +29,12 @@ namespace System.Net.FtpClient
     {
         private readonly FluentFTP.FtpClient _client = new FluentFTP.FtpClient();
 
+        public FtpClient()
+        {
+            // As in the package stood in for, a command connects first when not yet connected.
+            _client.Config.SelfConnectMode = FluentFTP.FtpSelfConnectMode.Always;
+        }
+
         public string Host
         {
             get { return _client.Host; }
@@ -46,15 +52,8 @@ namespace System.Net.FtpClient
             _client.Connect();
         }
 
-        /// <summary>
-        /// Connects first when not yet connected.
-        /// </summary>
         public void SetWorkingDirectory(string path)
         {
-            if (!_client.IsConnected)
-            {
-                _client.Connect();
-            }
             _client.SetWorkingDirectory(path);
         }
 
