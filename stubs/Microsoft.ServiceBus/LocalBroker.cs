@@ -8,6 +8,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Runtime.Serialization;
 using System.Runtime.Serialization.Formatters.Binary;
 using System.Threading;
 
@@ -37,6 +38,7 @@ namespace Microsoft.ServiceBus.Messaging
         private const int MaxDeliveryCount = 10;
         private const string DeadLetterQueue = "$DeadLetterQueue";
         private const string LockedFolder = ".locked";
+        private static readonly object ReceiveLock = new object();
         private static long _sequence;
         private readonly string _namespace = "default";
 
@@ -114,6 +116,16 @@ namespace Microsoft.ServiceBus.Messaging
             }
             Directory.CreateDirectory(Path.Combine(folder, LockedFolder));
 
+            // One receiver of this process at a time: Mono refuses to rewrite a file that another
+            // thread of the process still has open.
+            lock (ReceiveLock)
+            {
+                return TryClaim(folder, mode, sessionId);
+            }
+        }
+
+        private BrokeredMessage TryClaim(string folder, ReceiveMode mode, string sessionId)
+        {
             foreach (var file in Directory.GetFiles(folder, "*.msg").OrderBy(f => f, StringComparer.Ordinal))
             {
                 try
@@ -151,7 +163,7 @@ namespace Microsoft.ServiceBus.Messaging
                     }
                     return new BrokeredMessage(stored, lockToken);
                 }
-                catch (IOException)
+                catch (Exception e) when (e is IOException || e is SerializationException)
                 {
                     // Another receiver claimed this message first.
                 }
