@@ -114,7 +114,6 @@ namespace Microsoft.ServiceBus.Messaging
             {
                 return null;
             }
-            Directory.CreateDirectory(Path.Combine(folder, LockedFolder));
 
             // One receiver of this process at a time: Mono refuses to rewrite a file that another
             // thread of the process still has open.
@@ -138,6 +137,7 @@ namespace Microsoft.ServiceBus.Messaging
 
                     var lockToken = Guid.NewGuid();
                     var lockedFile = LockedFile(folder, lockToken);
+                    Directory.CreateDirectory(Path.GetDirectoryName(lockedFile));
                     File.Move(file, lockedFile);
                     var stored = Read(lockedFile);
 
