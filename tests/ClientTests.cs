@@ -73,6 +73,9 @@ namespace BackEnd.Tests
 
             var unanswered = new RequestResponseMessagingClient<TwoWaySuccessRequest, TwoWaySuccessResponse>(ConnectionString, "nowhere", SerializationFormat.Json, 2);
             Assert.Throws<ClientTimeoutException>(() => unanswered.SendRequestResponse(new TwoWaySuccessRequest()));
+            // A failed send is thrown at once, not turned into a timeout.
+            var unsendable = new RequestResponseMessagingClient<TwoWaySuccessRequest, TwoWaySuccessResponse>(ConnectionString, TestEnvironment.UnwritablePath, SerializationFormat.Json, 30);
+            Assert.ThrowsAny<IOException>(() => unsendable.SendRequestResponse(new TwoWaySuccessRequest()));
 
             Thread.Sleep(500);
             Guid queueName;
@@ -88,6 +91,8 @@ namespace BackEnd.Tests
 
             var unanswered = new SessionRequestResponseMessagingClient<TwoWaySuccessRequest, TwoWaySuccessResponse>("UnansweredClient", 2);
             Assert.Throws<ClientTimeoutException>(() => unanswered.SendRequestResponse(new TwoWaySuccessRequest()));
+            var unsendable = new SessionRequestResponseMessagingClient<TwoWaySuccessRequest, TwoWaySuccessResponse>(ConnectionString, TestEnvironment.UnwritablePath, "responses", SerializationFormat.Json, 30);
+            Assert.ThrowsAny<IOException>(() => unsendable.SendRequestResponse(new TwoWaySuccessRequest()));
 
             Assert.Throws<ConfigurationErrorsException>(() => new SessionRequestResponseMessagingClient<TwoWaySuccessRequest, TwoWaySuccessResponse>("InboxClient"));
         }
@@ -172,6 +177,8 @@ namespace BackEnd.Tests
 
             var unanswered = new RpcClient("UnansweredClient") { Timeout = TimeSpan.FromSeconds(2) };
             Assert.Throws<ClientTimeoutException>(() => unanswered.SendRequestResponse<TwoWaySuccessRequest, TwoWaySuccessResponse>(new TwoWaySuccessRequest()));
+            Assert.NotNull(TestEnvironment.UnwritablePath);
+            Assert.ThrowsAny<IOException>(() => new RpcClient("UnwritableClient").SendRequestResponse<TwoWaySuccessRequest, TwoWaySuccessResponse>(new TwoWaySuccessRequest()));
         }
 
         [Fact]

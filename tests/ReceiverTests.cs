@@ -1,8 +1,10 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Runtime.Serialization;
 using System.Threading;
+using System.Threading.Tasks;
 using DorveTec.ServiceBus.Client;
 using DorveTec.ServiceBus.Receiver;
 using DorveTec.ServiceBus.Receiver.MessageHandlers;
@@ -98,6 +100,8 @@ namespace BackEnd.Tests
             var responses = scatterGather.SendScatterGather(new ScatterGatherSuccessRequest { MessageID = "8" }, 1);
             Assert.Equal(1, responses.NoResponses);
             Assert.Equal("8", responses.Responses.Single().MessageID);
+            Assert.NotNull(TestEnvironment.UnwritablePath);
+            Assert.ThrowsAny<IOException>(() => new SessionScatterGatherMessagingClient<ScatterGatherSuccessRequest, ScatterGatherSuccessResponse>("UnwritableClient").SendScatterGather(new ScatterGatherSuccessRequest(), 0));
 
             var alwaysFail = Assert.ThrowsAny<System.ApplicationException>(() => Request<TwoWayAlwaysFailRequest, object>(new TwoWayAlwaysFailRequest { MessageID = "9" }));
             Assert.Equal("This message will always return an error for diagnostics", alwaysFail.Message);
@@ -147,6 +151,23 @@ namespace BackEnd.Tests
             Thread.Sleep(1500);
             var messages = TestEnvironment.Drain("diagnostics");
             Assert.Single(messages);
+        }
+
+        [Fact]
+        public void A_processor_keeps_receiving_after_an_error_reply_cannot_be_sent()
+        {
+            var processor = new MessageProcessor("Survivor", TestEnvironment.ConnectionString, 1, "survivor");
+            var loop = Task.Run(() => processor.Start());
+            var sender = TestEnvironment.Factory.CreateMessageSender("survivor");
+            // No handler answers request-response for this type, and the error reply's send fails.
+            sender.Send(new BrokeredMessage(new MemoryStream()) { Label = "urn:test#Unknown", ContentType = "text/plain", ReplyTo = TestEnvironment.UnwritablePath, ReplyToSessionId = "s" });
+            Thread.Sleep(1500);
+            new MessagingClient<OneWaySuccessMessage>(TestEnvironment.ConnectionString, "survivor").Send(new OneWaySuccessMessage { MessageID = "later" });
+            Thread.Sleep(2500);
+
+            Assert.Null(TestEnvironment.Receive("survivor", 0));
+            processor.Enabled = false;
+            Assert.True(loop.Wait(5000));
         }
     }
 }

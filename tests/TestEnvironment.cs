@@ -39,6 +39,20 @@ namespace BackEnd.Tests
             get { return MessagingFactoryManager.GetMessagingFactory(ConnectionString); }
         }
 
+        /// <summary>
+        /// An entity path that no message can be sent to: a file stands where its parent folder
+        /// would be.
+        /// </summary>
+        public static string UnwritablePath
+        {
+            get
+            {
+                var namespaceFolder = Directory.CreateDirectory(Path.Combine(Root, "servicebus", "tests")).FullName;
+                File.WriteAllText(Path.Combine(namespaceFolder, "unwritable"), "");
+                return "unwritable/requests";
+            }
+        }
+
         public static BrokeredMessage Receive(string queue, double seconds = 2)
         {
             return Factory.CreateMessageReceiver(queue, ReceiveMode.ReceiveAndDelete).Receive(TimeSpan.FromSeconds(seconds));

@@ -57,12 +57,15 @@ namespace DorveTec.ALM.SimpleConfigManager
 			{
 				settings = XElement.Load(reader);
 			}
-			// Descendants include nested elements; one without a "name" attribute makes attr null
-			// and throws below.
+			// Descendants include nested elements; one without a "name" attribute is skipped.
 			foreach(var node in settings.Descendants())
 			{
 				var encodeOutput  = false;
 				var attr = node.Attributes("name").FirstOrDefault();
+				if(attr == null)
+				{
+					continue;
+				}
 				var valueToInsert = node.Value;
 				var encodingAttr = node.Attributes("htmlEncodeOutput").FirstOrDefault();
 				if(encodingAttr != null)
@@ -72,12 +75,12 @@ namespace DorveTec.ALM.SimpleConfigManager
 				}
 				if(valueToInsert.StartsWith("<![CDATA["))
 				{
-					// Nine characters is the length of the "<![CDATA[" prefix; the trailing "]]"
+					// Nine characters is the length of the "<![CDATA[" prefix; the trailing "]]>"
 					// is stripped only when that prefix was present.
 					valueToInsert = valueToInsert.Remove(0,9);
-					if(valueToInsert.EndsWith("]]"))
+					if(valueToInsert.EndsWith("]]>"))
 				    {
-						valueToInsert = valueToInsert.Remove(valueToInsert.Length-2,2);
+						valueToInsert = valueToInsert.Remove(valueToInsert.Length-3,3);
 					}
 				}
 				if(encodeOutput)

@@ -44,6 +44,7 @@ namespace DorveTec.ServiceBus.Client
             // the reply.
             var responseQueuePath = Guid.NewGuid().ToString();
             var namespaceManager = NamespaceManager.CreateFromConnectionString(ConnectionString);
+            MessageReceiver receiver = null;
 
             try
             {
@@ -65,16 +66,17 @@ namespace DorveTec.ServiceBus.Client
 
                 var receiveStart = DateTime.Now;
                 Logger.Instance.Debug(string.Format("Sending message to entity: {0}", Path));
-                Task.Factory.StartNew(() => Sender.Send(serviceBusMessage));
+                Sender.Send(serviceBusMessage);
                 Logger.Instance.Debug(string.Format("Waiting for response"));
 
-                // The receiver is created after the send starts; this is safe because the queue
+                // The receiver is created after the send; this is safe because the queue
                 // already exists and holds any early reply.
-                var receiver = Factory.CreateMessageReceiver(responseQueuePath, ReceiveMode.ReceiveAndDelete);
+                receiver = Factory.CreateMessageReceiver(responseQueuePath, ReceiveMode.ReceiveAndDelete);
 
                 while (true)
                 {
-                    var message2 = receiver.Receive();
+                    // One-second receives let the loop check the timeout between polls.
+                    var message2 = receiver.Receive(new TimeSpan(0, 0, 0, 1));
 
                     if (message2 == null)
                     {
@@ -139,6 +141,10 @@ namespace DorveTec.ServiceBus.Client
             }
             finally
             {
+                if (receiver != null)
+                {
+                    receiver.Close();
+                }
                 //Delete the response queue
                 Task.Factory.StartNew(() => CleanResponseQueue(namespaceManager, responseQueuePath));
             }

@@ -62,12 +62,13 @@ namespace DorveTec.ServiceBus.Client
             var contentType = Serializer.GetContentType(this.Format);
             Serializer.Serialize(ms, message, Format);
 
+            QueueClient queueClient = null;
             MessageSession receiver = null;
 
             try
             {
                 Logger.Instance.Debug(string.Format("Creating queue client"));
-                var queueClient = Factory.CreateQueueClient(_responseQueuePath, ReceiveMode.ReceiveAndDelete);
+                queueClient = Factory.CreateQueueClient(_responseQueuePath, ReceiveMode.ReceiveAndDelete);
 
                 Logger.Instance.Debug(string.Format("Opening session reciever"));
                 // Accepting the session before the send guarantees the reply has a listener.
@@ -93,14 +94,14 @@ namespace DorveTec.ServiceBus.Client
 
                 var receiveStart = DateTime.Now;
                 Logger.Instance.Debug(string.Format("Sending message to entity: {0}", Path));
-                Task.Factory.StartNew(() => Sender.Send(serviceBusMessage));
+                Sender.Send(serviceBusMessage);
                 Logger.Instance.Debug(string.Format("Waiting for response"));
 
                 while (true)
                 {
-                    // Receive without a timeout waits for the library's default server wait time,
-                    // so the timeout check runs only between those waits.
-                    var message2 = receiver.Receive();
+                    // One-second receives let the loop check the timeout between polls, so the
+                    // real wait exceeds the timeout by about a second at most.
+                    var message2 = receiver.Receive(new TimeSpan(0, 0, 0, 1));
 
                     if (message2 == null)
                     {
@@ -174,6 +175,11 @@ namespace DorveTec.ServiceBus.Client
                 {
                     Logger.Instance.Debug(string.Format("Closing session"));
                     receiver.Close();
+                }
+                if (queueClient != null)
+                {
+                    Logger.Instance.Debug(string.Format("Closing queue client"));
+                    queueClient.Close();
                 }
 
             }

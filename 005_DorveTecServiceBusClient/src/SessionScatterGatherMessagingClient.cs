@@ -70,12 +70,13 @@ namespace DorveTec.ServiceBus.Client
             var contentType = Serializer.GetContentType(this.Format);
             Serializer.Serialize(ms, message, Format);
 
+            QueueClient queueClient = null;
             MessageSession receiver = null;
 
             try
             {
                 Logger.Instance.Debug(string.Format("Creating queue client"));
-                var queueClient = Factory.CreateQueueClient(_responseQueuePath, ReceiveMode.ReceiveAndDelete);
+                queueClient = Factory.CreateQueueClient(_responseQueuePath, ReceiveMode.ReceiveAndDelete);
 
                 Logger.Instance.Debug(string.Format("Opening session reciever"));
                 // The session is accepted before sending so no reply can arrive before a receiver
@@ -102,9 +103,7 @@ namespace DorveTec.ServiceBus.Client
 
                 var receiveStart = DateTime.Now;
                 Logger.Instance.Debug(string.Format("Sending message to entity: {0}", Path));
-                // The send is not awaited; a failed send is not observed here and the loop simply
-                // waits until the timeout.
-                Task.Factory.StartNew(() => Sender.Send(serviceBusMessage));
+                Sender.Send(serviceBusMessage);
                 Logger.Instance.Debug(string.Format("Waiting for response"));
 
                 while (true)
@@ -192,6 +191,11 @@ namespace DorveTec.ServiceBus.Client
                     // Closing the session releases its lock on the response queue for later
                     // callers.
                     receiver.Close();
+                }
+                if (queueClient != null)
+                {
+                    Logger.Instance.Debug(string.Format("Closing queue client"));
+                    queueClient.Close();
                 }
             }
 

@@ -1,4 +1,4 @@
-using System.Collections.Generic;
+using System.Collections.Concurrent;
 using Microsoft.ServiceBus.Messaging;
 
 namespace DorveTec.ServiceBus
@@ -8,14 +8,14 @@ namespace DorveTec.ServiceBus
     /// </summary>
     public class MessagingFactoryManager
     {
-        private static readonly Dictionary<string, MessagingFactory> _messagingFactories =
-            new Dictionary<string, MessagingFactory>();
+        private static readonly ConcurrentDictionary<string, MessagingFactory> _messagingFactories =
+            new ConcurrentDictionary<string, MessagingFactory>();
 
         private static object _myLock = new object();
 
         public static MessagingFactory GetMessagingFactory(string connectionString)
         {
-            // This read is outside the lock while another thread may be adding to the Dictionary.
+            // A ConcurrentDictionary can be read outside the lock while another thread adds to it.
             if (_messagingFactories.ContainsKey(connectionString))
             {
                 return _messagingFactories[connectionString];
@@ -25,12 +25,11 @@ namespace DorveTec.ServiceBus
                 lock (_myLock)
                 {
                     // Checked again under the lock so two threads racing on a new connection
-                    // string do not both create a factory, which would make Add throw on the
-                    // duplicate key.
+                    // string do not both create a factory.
                     if (_messagingFactories.ContainsKey(connectionString))
                         return _messagingFactories[connectionString];
                     var messagingFactory = MessagingFactory.CreateFromConnectionString(connectionString);
-                    _messagingFactories.Add(connectionString, messagingFactory);
+                    _messagingFactories.TryAdd(connectionString, messagingFactory);
                     return messagingFactory;
 
                 }

@@ -91,9 +91,9 @@ namespace DorveTec.ALM.Testing.BizTalk
                     {
                         if (port.Name == sendPortName)
                         {
-                            // The WMI key is fixed to the local server and the BizTalkMgmtDb
-                            // database whatever connection string was given.
-                            string wmiGetString = string.Format("MSBTS_SendPort.MgmtDbNameOverride='{0}'," + "MgmtDbServerOverride='{1}',Name='{2}'", "BizTalkMgmtDb", ".", sendPortName);
+                            // The WMI key names the server and database of the given connection string.
+                            var builder = new System.Data.SqlClient.SqlConnectionStringBuilder(connectionString);
+                            string wmiGetString = string.Format("MSBTS_SendPort.MgmtDbNameOverride='{0}'," + "MgmtDbServerOverride='{1}',Name='{2}'", builder.InitialCatalog, builder.DataSource, sendPortName);
                             System.Management.ManagementObject obj = new System.Management.ManagementObject(@"root\MicrosoftBizTalkServer",
                                                                                                      wmiGetString, null);                            
                             // Runs the WMI UnEnlist method on the port; a missing port name in the

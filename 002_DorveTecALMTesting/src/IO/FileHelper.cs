@@ -55,7 +55,7 @@ namespace DorveTec.ALM.Testing.IO
         /// <param name="path">Local path of the file</param>
         public static string ReadLastLineInFile(string path)
         {
-            using (var fs = new FileStream(path, FileMode.Open, FileAccess.Read))
+            using (var fs = new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
             {
                 var reader = new StreamReader(fs);
                 // An empty file returns an empty string rather than null.
@@ -82,7 +82,7 @@ namespace DorveTec.ALM.Testing.IO
             int noLines = CountLinesInFile(path);
             int iterator = 0;
 
-            using (var fs = new FileStream(path, FileMode.Open, FileAccess.Read))
+            using (var fs = new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
             {
                 var reader = new StreamReader(fs);
                 string theLine = string.Empty;

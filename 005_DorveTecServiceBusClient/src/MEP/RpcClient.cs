@@ -48,16 +48,15 @@ namespace DorveTec.ServiceBus.Client.MEP
 
                 var startTime = DateTime.Now;
                 Logger.Instance.Debug(string.Format("Sending message to entity: {0}", Path));
-                Task.Factory.StartNew(() => { Sender.Send(message); });
+                Sender.Send(message);
 
                 Logger.Instance.Debug("Waiting for response");
                 BrokeredMessage response;
-                // Each Receive blocks for the library's default wait. With the one-minute Timeout,
-                // the loop stops once 60000 ms have passed, so the total wait can run past that by
-                // up to one more wait.
+                // Each Receive waits up to a second, so the loop stops about a second at most
+                // after Timeout has passed.
                 do
                 {
-                    response = responseMessageSession.Receive();
+                    response = responseMessageSession.Receive(new TimeSpan(0, 0, 0, 1));
                     if (response != null)
                         break;
                 } while (((DateTime.Now - startTime).TotalMilliseconds <= Timeout.TotalMilliseconds));
