@@ -28,9 +28,7 @@ namespace DorveTec.ALM.SimpleConfigManager
 
 		public String ReplaceConstants(string content)
 		{
-			// Uses the field, not the parameter; Execute keeps them equal, so calling this alone
-			// needs _content set first.
-			_content = _content.Replace("$(MachineName)", System.Environment.MachineName);
+			_content = content.Replace("$(MachineName)", System.Environment.MachineName);
 			_content = _content.Replace("@@LocalMachineName@@", System.Environment.MachineName);
 			return _content;
 		}

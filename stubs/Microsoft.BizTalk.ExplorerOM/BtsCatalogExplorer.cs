@@ -54,7 +54,7 @@ namespace Microsoft.BizTalk.ExplorerOM
         public List<SendPort> SendPorts { get; internal set; }
     }
 
-    public class BtsCatalogExplorer
+    public class BtsCatalogExplorer : IDisposable
     {
         private List<Application> _applications;
 
@@ -68,6 +68,11 @@ namespace Microsoft.BizTalk.ExplorerOM
         public void SaveChanges()
         {
             ManagementDatabase.Save(DatabaseName, Applications);
+        }
+
+        // The database file is read and written whole in each call, so there is no connection to close.
+        public void Dispose()
+        {
         }
 
         private string DatabaseName

@@ -11,7 +11,7 @@ namespace System.Management
     {
     }
 
-    public class ManagementObject
+    public class ManagementObject : IDisposable
     {
         private readonly string _path;
 
@@ -36,6 +36,11 @@ namespace System.Management
             }
             ManagementDatabase.Save(database, applications);
             return null;
+        }
+
+        // No WMI connection is held, so there is nothing to release.
+        public void Dispose()
+        {
         }
     }
 }

@@ -32,7 +32,7 @@ namespace System.Messaging
         public object Body { get; set; }
     }
 
-    public class MessageQueue
+    public class MessageQueue : IDisposable
     {
         private static long _sequence;
         private readonly string _folder;
@@ -114,6 +114,13 @@ namespace System.Messaging
         public MessageEnumerator GetMessageEnumerator2()
         {
             return new MessageEnumerator(this);
+        }
+
+        /// <summary>
+        /// The queue holds no open handle between calls, so there is nothing to release.
+        /// </summary>
+        public void Dispose()
+        {
         }
 
         internal string[] MessageFiles()

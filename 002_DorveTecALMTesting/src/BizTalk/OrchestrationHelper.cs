@@ -22,23 +22,24 @@ namespace DorveTec.ALM.Testing.BizTalk
         /// <param name="connectionString">Connection string for the BizTalk management database</param>
         public static void StartAllOrchestrations(string applicationName, string connectionString = BtsConnection)
         {
-            var catalog = new BtsCatalogExplorer { ConnectionString = connectionString };
-
-            // Lazy query; an unknown application name gives no orchestrations and no save.
-            var queryOrchestration =
-                from application in catalog.Applications.Cast<Application>()
-                where application.Name == applicationName
-                from orchestration in
-                    application.Orchestrations.Cast<BtsOrchestration>()
-                        .Where(orchestration => orchestration.Status != OrchestrationStatus.Started)
-                select orchestration;
-
-            foreach (var orchestration in queryOrchestration)
+            using (var catalog = new BtsCatalogExplorer { ConnectionString = connectionString })
             {
-                orchestration.Status = OrchestrationStatus.Started;
-                // Each orchestration is committed on its own, so a failure leaves earlier ones
-                // started.
-                catalog.SaveChanges();
+                // Lazy query; an unknown application name gives no orchestrations and no save.
+                var queryOrchestration =
+                    from application in catalog.Applications.Cast<Application>()
+                    where application.Name == applicationName
+                    from orchestration in
+                        application.Orchestrations.Cast<BtsOrchestration>()
+                            .Where(orchestration => orchestration.Status != OrchestrationStatus.Started)
+                    select orchestration;
+
+                foreach (var orchestration in queryOrchestration)
+                {
+                    orchestration.Status = OrchestrationStatus.Started;
+                    // Each orchestration is committed on its own, so a failure leaves earlier ones
+                    // started.
+                    catalog.SaveChanges();
+                }
             }
         }
 
@@ -50,22 +51,23 @@ namespace DorveTec.ALM.Testing.BizTalk
         /// <param name="connectionString">Conectino string for the BizTalk management database</param>
         public static void UnenlistOrchestration(string applicationName,string orchestrationName, string connectionString = BtsConnection)
         {
-            var catalog = new BtsCatalogExplorer { ConnectionString = connectionString };
-
-            // Orchestrations are matched on FullName, so the name passed must include the
-            // namespace.
-            var queryEnlisted =
-                from application in catalog.Applications.Cast<Application>()
-                where application.Name == applicationName
-                from orchestration in application.Orchestrations.Cast<BtsOrchestration>().Where(orchestration => orchestration.FullName == orchestrationName)
-                select orchestration;
-
-            foreach (var orchestration in queryEnlisted)
+            using (var catalog = new BtsCatalogExplorer { ConnectionString = connectionString })
             {
-                orchestration.Status = OrchestrationStatus.Unenlisted;
-                catalog.SaveChanges();
-                // Only the first match is unenlisted and saved; no match means nothing changes.
-                break;
+                // Orchestrations are matched on FullName, so the name passed must include the
+                // namespace.
+                var queryEnlisted =
+                    from application in catalog.Applications.Cast<Application>()
+                    where application.Name == applicationName
+                    from orchestration in application.Orchestrations.Cast<BtsOrchestration>().Where(orchestration => orchestration.FullName == orchestrationName)
+                    select orchestration;
+
+                foreach (var orchestration in queryEnlisted)
+                {
+                    orchestration.Status = OrchestrationStatus.Unenlisted;
+                    catalog.SaveChanges();
+                    // Only the first match is unenlisted and saved; no match means nothing changes.
+                    break;
+                }
             }
         }
     }

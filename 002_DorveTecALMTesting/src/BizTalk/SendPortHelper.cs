@@ -22,25 +22,26 @@ namespace DorveTec.ALM.Testing.BizTalk
         /// <param name="connectionString">Connection string for the BizTalk management database</param>
         public static void StartAllSendPorts(string applicationName, string connectionString = BtsConnection)
         {
-            var catalog = new BtsCatalogExplorer { ConnectionString = connectionString };
-
-            // The query is lazy, so ports are read from the catalog while the loop below runs; an
-            // unknown application name yields no ports and nothing is saved.
-            var queryPort =
-                from application in catalog.Applications.Cast<Application>()
-                where application.Name == applicationName
-                from sendPort in
-                    application.SendPorts.Cast<SendPort>()
-                        .Where(sendPort => sendPort.Status != PortStatus.Started)
-                select sendPort;
-
-            // Ports already started are filtered out, so calling this twice does no extra saves.
-            foreach (var sendPort in queryPort)
+            using (var catalog = new BtsCatalogExplorer { ConnectionString = connectionString })
             {
-                sendPort.Status = PortStatus.Started;
-                // Saving after each port commits them one at a time; if one port fails to start,
-                // the ports before it stay started.
-                catalog.SaveChanges();
+                // The query is lazy, so ports are read from the catalog while the loop below runs; an
+                // unknown application name yields no ports and nothing is saved.
+                var queryPort =
+                    from application in catalog.Applications.Cast<Application>()
+                    where application.Name == applicationName
+                    from sendPort in
+                        application.SendPorts.Cast<SendPort>()
+                            .Where(sendPort => sendPort.Status != PortStatus.Started)
+                    select sendPort;
+
+                // Ports already started are filtered out, so calling this twice does no extra saves.
+                foreach (var sendPort in queryPort)
+                {
+                    sendPort.Status = PortStatus.Started;
+                    // Saving after each port commits them one at a time; if one port fails to start,
+                    // the ports before it stay started.
+                    catalog.SaveChanges();
+                }
             }
         }
 
@@ -51,22 +52,23 @@ namespace DorveTec.ALM.Testing.BizTalk
         /// <param name="connectionString">Connection string for the BizTalk management database</param>
         public static void StopAllSendPorts(string applicationName, string connectionString = BtsConnection)
         {
-            var catalog = new BtsCatalogExplorer { ConnectionString = connectionString };
-
-            // Only ports not already stopped are selected, so an application with every port
-            // stopped does nothing.
-            var queryPort =
-                from application in catalog.Applications.Cast<Application>()
-                where application.Name == applicationName
-                from sendPort in application.SendPorts.Cast<SendPort>().Where(sendPort => sendPort.Status != PortStatus.Stopped)
-                select sendPort;
-
-            foreach (var sendPort in queryPort)
+            using (var catalog = new BtsCatalogExplorer { ConnectionString = connectionString })
             {
-                sendPort.Status = PortStatus.Stopped;
-                // Each port is committed separately, so a failure partway through leaves earlier
-                // ports stopped.
-                catalog.SaveChanges();
+                // Only ports not already stopped are selected, so an application with every port
+                // stopped does nothing.
+                var queryPort =
+                    from application in catalog.Applications.Cast<Application>()
+                    where application.Name == applicationName
+                    from sendPort in application.SendPorts.Cast<SendPort>().Where(sendPort => sendPort.Status != PortStatus.Stopped)
+                    select sendPort;
+
+                foreach (var sendPort in queryPort)
+                {
+                    sendPort.Status = PortStatus.Stopped;
+                    // Each port is committed separately, so a failure partway through leaves earlier
+                    // ports stopped.
+                    catalog.SaveChanges();
+                }
             }
         }
         
@@ -81,28 +83,31 @@ namespace DorveTec.ALM.Testing.BizTalk
 
             // The catalog is only used to check that the application has a send port with this
             // name; the unenlist itself goes through WMI.
-            var catalog = new BtsCatalogExplorer { ConnectionString = connectionString };
-
-            foreach (Microsoft.BizTalk.ExplorerOM.Application app in catalog.Applications)
+            using (var catalog = new BtsCatalogExplorer { ConnectionString = connectionString })
             {
-                if (app.Name == applicationName)
+                foreach (Microsoft.BizTalk.ExplorerOM.Application app in catalog.Applications)
                 {
-                    foreach (SendPort port in app.SendPorts)
+                    if (app.Name == applicationName)
                     {
-                        if (port.Name == sendPortName)
+                        foreach (SendPort port in app.SendPorts)
                         {
-                            // The WMI key names the server and database of the given connection string.
-                            var builder = new System.Data.SqlClient.SqlConnectionStringBuilder(connectionString);
-                            string wmiGetString = string.Format("MSBTS_SendPort.MgmtDbNameOverride='{0}'," + "MgmtDbServerOverride='{1}',Name='{2}'", builder.InitialCatalog, builder.DataSource, sendPortName);
-                            System.Management.ManagementObject obj = new System.Management.ManagementObject(@"root\MicrosoftBizTalkServer",
-                                                                                                     wmiGetString, null);                            
-                            // Runs the WMI UnEnlist method on the port; a missing port name in the
-                            // application means this is never reached.
-                            obj.InvokeMethod("UnEnlist", null, null);
+                            if (port.Name == sendPortName)
+                            {
+                                // The WMI key names the server and database of the given connection string.
+                                var builder = new System.Data.SqlClient.SqlConnectionStringBuilder(connectionString);
+                                string wmiGetString = string.Format("MSBTS_SendPort.MgmtDbNameOverride='{0}'," + "MgmtDbServerOverride='{1}',Name='{2}'", builder.InitialCatalog, builder.DataSource, sendPortName);
+                                using (System.Management.ManagementObject obj = new System.Management.ManagementObject(@"root\MicrosoftBizTalkServer",
+                                                                                                         wmiGetString, null))
+                                {
+                                    // Runs the WMI UnEnlist method on the port; a missing port name in the
+                                    // application means this is never reached.
+                                    obj.InvokeMethod("UnEnlist", null, null);
+                                }
+                            }
                         }
                     }
-                }
-            }    
+                }    
+            }
         }
     }
 }

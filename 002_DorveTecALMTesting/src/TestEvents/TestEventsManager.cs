@@ -23,10 +23,12 @@ namespace DorveTec.ALM.Testing.TestEvents
         /// <param name="details">Details about the action that was performed</param>
         public static void Record(string action, string details)
         {
-            var messageQueue = new MessageQueue(QueueName);
-            var message = new Message { Label = action, Body = details };
+            using (var messageQueue = new MessageQueue(QueueName))
+            {
+                var message = new Message { Label = action, Body = details };
             
-            messageQueue.Send(message);
+                messageQueue.Send(message);
+            }
         }
 
         /// <summary>
@@ -34,9 +36,10 @@ namespace DorveTec.ALM.Testing.TestEvents
         /// </summary>
         public static void CleanAll()
         {
-            var messageQueue = new MessageQueue(QueueName);
-            
-            messageQueue.Purge();
+            using (var messageQueue = new MessageQueue(QueueName))
+            {
+                messageQueue.Purge();
+            }
         }
 
         /// <summary>
@@ -49,40 +52,42 @@ namespace DorveTec.ALM.Testing.TestEvents
         public static bool IsEventNext(string action, bool removeEventFromList, int secondsToWait)
         {
             var found = false;
-            var messageQueue = new MessageQueue(QueueName);
-            try
+            using (var messageQueue = new MessageQueue(QueueName))
             {
-                // Peek waits up to secondsToWait for a message and throws IOTimeout if the queue
-                // stays empty.
-                var message = messageQueue.Peek(new TimeSpan(0, 0, secondsToWait));
-                if (message != null)
-                    found = message.Label == action;
-
-                if (found)
+                try
                 {
-                    if (removeEventFromList)
+                    // Peek waits up to secondsToWait for a message and throws IOTimeout if the queue
+                    // stays empty.
+                    var message = messageQueue.Peek(new TimeSpan(0, 0, secondsToWait));
+                    if (message != null)
+                        found = message.Label == action;
+
+                    if (found)
                     {
-                        // Receive takes the head of the queue, which is assumed to still be the
-                        // peeked message.
-                        messageQueue.Receive();
+                        if (removeEventFromList)
+                        {
+                            // Receive takes the head of the queue, which is assumed to still be the
+                            // peeked message.
+                            messageQueue.Receive();
+                        }
                     }
                 }
-            }
-            catch (MessageQueueException e)
-            {
-                // A timeout means the queue stayed empty, reported as not found; other queue
-                // errors are rethrown.
-                if (e.MessageQueueErrorCode == MessageQueueErrorCode.IOTimeout)
+                catch (MessageQueueException e)
                 {
-                    return false;
+                    // A timeout means the queue stayed empty, reported as not found; other queue
+                    // errors are rethrown.
+                    if (e.MessageQueueErrorCode == MessageQueueErrorCode.IOTimeout)
+                    {
+                        return false;
+                    }
+                    else
+                    {
+                        throw;
+                    }
                 }
-                else
-                {
-                    throw;
-                }
-            }
 
-            return found;
+                return found;
+            }
         }
 
         /// <summary>
@@ -95,23 +100,25 @@ namespace DorveTec.ALM.Testing.TestEvents
         {
             bool finished = false;
             var timeoutTime = DateTime.Now.AddSeconds(timeoutSeconds);
-            var messageQueue = new MessageQueue(QueueName);
-            // One enumerator is kept for the whole wait; once it reaches the end, later MoveNext
-            // calls still see messages that arrive behind it.
-            MessageEnumerator messageEnumerator = messageQueue.GetMessageEnumerator2();
-            do
+            using (var messageQueue = new MessageQueue(QueueName))
             {
-                // This loop runs with no pause until a match appears or the deadline passes.
-                while (messageEnumerator.MoveNext())
+                // One enumerator is kept for the whole wait; once it reaches the end, later MoveNext
+                // calls still see messages that arrive behind it.
+                MessageEnumerator messageEnumerator = messageQueue.GetMessageEnumerator2();
+                do
                 {
-                    if (messageEnumerator.Current != null && messageEnumerator.Current.Label == action)
+                    // This loop runs with no pause until a match appears or the deadline passes.
+                    while (messageEnumerator.MoveNext())
                     {
-                        finished = true;
-                        break;
+                        if (messageEnumerator.Current != null && messageEnumerator.Current.Label == action)
+                        {
+                            finished = true;
+                            break;
+                        }
                     }
-                }
-            } while (!finished && DateTime.Now <= timeoutTime);
-            return finished;
+                } while (!finished && DateTime.Now <= timeoutTime);
+                return finished;
+            }
         }
 
         /// <summary>
@@ -125,27 +132,29 @@ namespace DorveTec.ALM.Testing.TestEvents
         {
             bool finished = false;
             var timeoutTime = DateTime.Now.AddSeconds(timeoutSeconds);
-            var messageQueue = new MessageQueue(QueueName);
-            MessageEnumerator messageEnumerator = messageQueue.GetMessageEnumerator2();
-            do
+            using (var messageQueue = new MessageQueue(QueueName))
             {
-                while (messageEnumerator.MoveNext())
+                MessageEnumerator messageEnumerator = messageQueue.GetMessageEnumerator2();
+                do
                 {
-                    Message message = messageEnumerator.Current; 
-                    if (message != null && message.Label == action)
+                    while (messageEnumerator.MoveNext())
                     {
-                        if (removeIfFound)
+                        Message message = messageEnumerator.Current; 
+                        if (message != null && message.Label == action)
                         {
-                            // The message is removed by Id, so other messages the enumerator has
-                            // passed stay in the queue.
-                            messageQueue.ReceiveById(message.Id);
+                            if (removeIfFound)
+                            {
+                                // The message is removed by Id, so other messages the enumerator has
+                                // passed stay in the queue.
+                                messageQueue.ReceiveById(message.Id);
+                            }
+                            finished = true;
+                            break;
                         }
-                        finished = true;
-                        break;
                     }
-                }
-            } while (!finished && DateTime.Now <= timeoutTime);
-            return finished;
+                } while (!finished && DateTime.Now <= timeoutTime);
+                return finished;
+            }
         }
 
         /// <summary>
@@ -157,18 +166,19 @@ namespace DorveTec.ALM.Testing.TestEvents
         {
             
             // Scans the queue once with no waiting.
-            var messageQueue = new MessageQueue(QueueName);
-            MessageEnumerator messageEnumerator = messageQueue.GetMessageEnumerator2();
-            while (messageEnumerator.MoveNext())
+            using (var messageQueue = new MessageQueue(QueueName))
             {
-                Message message = messageEnumerator.Current;
-                if (message != null && message.Label == action)
+                MessageEnumerator messageEnumerator = messageQueue.GetMessageEnumerator2();
+                while (messageEnumerator.MoveNext())
                 {
-                    return true;
+                    Message message = messageEnumerator.Current;
+                    if (message != null && message.Label == action)
+                    {
+                        return true;
+                    }
                 }
+                return false;
             }
-            return false;
-            
         }
 
         /// <summary>
@@ -182,26 +192,28 @@ namespace DorveTec.ALM.Testing.TestEvents
         {
             bool finished = false;
             var timeoutTime = DateTime.Now.AddSeconds(timeoutSeconds);
-            var messageQueue = new MessageQueue(QueueName);
-            MessageEnumerator messageEnumerator = messageQueue.GetMessageEnumerator2();
-            do
+            using (var messageQueue = new MessageQueue(QueueName))
             {
-                while (messageEnumerator.MoveNext())
+                MessageEnumerator messageEnumerator = messageQueue.GetMessageEnumerator2();
+                do
                 {
-                    Message message = messageEnumerator.Current;
-                    // A message with a null label would throw here.
-                    if (message != null && message.Label.StartsWith(action))
+                    while (messageEnumerator.MoveNext())
                     {
-                        if (removeIfFound)
+                        Message message = messageEnumerator.Current;
+                        // A message with a null label would throw here.
+                        if (message != null && message.Label.StartsWith(action))
                         {
-                            messageQueue.ReceiveById(message.Id);
+                            if (removeIfFound)
+                            {
+                                messageQueue.ReceiveById(message.Id);
+                            }
+                            finished = true;
+                            break;
                         }
-                        finished = true;
-                        break;
                     }
-                }
-            } while (!finished && DateTime.Now <= timeoutTime);
-            return finished;
+                } while (!finished && DateTime.Now <= timeoutTime);
+                return finished;
+            }
         }
 
         /// <summary>
@@ -216,37 +228,39 @@ namespace DorveTec.ALM.Testing.TestEvents
             int foundEvents = 0;
             var eventsList = new List<string>();
 
-            var messageQueue = new MessageQueue(QueueName);
-            // Counts every message with this exact label in one scan with no waiting.
-            MessageEnumerator messageEnumerator = messageQueue.GetMessageEnumerator2();
-            while (messageEnumerator.MoveNext())
+            using (var messageQueue = new MessageQueue(QueueName))
             {
-                var message = messageEnumerator.Current;
-                if (message != null && message.Label == action)
+                // Counts every message with this exact label in one scan with no waiting.
+                MessageEnumerator messageEnumerator = messageQueue.GetMessageEnumerator2();
+                while (messageEnumerator.MoveNext())
                 {
-                    foundEvents++;
-                    eventsList.Add(message.Id);
-                }
-            }
-
-            // The count must match exactly; more events than expected also gives false and nothing
-            // is removed.
-            if (foundEvents == expectedNoEvents)
-            {
-                if (removeEventsFromList)
-                {
-                    foreach (var itemId in eventsList)
+                    var message = messageEnumerator.Current;
+                    if (message != null && message.Label == action)
                     {
-                        // Messages are removed only after the count matches, so a failed check
-                        // leaves the queue unchanged.
-                        messageQueue.ReceiveById(itemId);
+                        foundEvents++;
+                        eventsList.Add(message.Id);
                     }
                 }
 
-                return true;
-            }
+                // The count must match exactly; more events than expected also gives false and nothing
+                // is removed.
+                if (foundEvents == expectedNoEvents)
+                {
+                    if (removeEventsFromList)
+                    {
+                        foreach (var itemId in eventsList)
+                        {
+                            // Messages are removed only after the count matches, so a failed check
+                            // leaves the queue unchanged.
+                            messageQueue.ReceiveById(itemId);
+                        }
+                    }
 
-            return false;
+                    return true;
+                }
+
+                return false;
+            }
         }
     }
 }
