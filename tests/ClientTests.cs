@@ -20,8 +20,8 @@ using ApplicationException = DorveTec.ServiceBus.Exceptions.ApplicationException
 namespace BackEnd.Tests
 {
     /// <summary>
-    /// The senders of 005 on the local Service Bus stand-in; replies come from the receiver, or from
-    /// ResponseMessageClient for the RpcClient family.
+    /// The senders of DorveTec.ServiceBus.Client on the local Service Bus stand-in; replies come from
+    /// the receiver, or from ResponseMessageClient for the RpcClient family.
     /// </summary>
     [Collection("Receiver")]
     public class ClientTests

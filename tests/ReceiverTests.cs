@@ -24,8 +24,8 @@ namespace BackEnd.Tests
     }
 
     /// <summary>
-    /// The receiver of 007 as the host console of 008 runs it, fed through the same client calls and
-    /// message types as the buttons of the diagnostics UI (006).
+    /// The receiver as the host console runs it, fed through the same client calls and message types
+    /// as the buttons of the diagnostics UI.
     /// </summary>
     [Collection("Receiver")]
     public class ReceiverTests

@@ -1,5 +1,5 @@
-// Stand-in for the claims service that the ClaimsServiceAgent of 011 calls (a server that can't be
-// had here): a WCF host of the ClaimsService contract over BasicHttpBinding, answering SubmitClaim
+// Stand-in for the claims service that Fenvilor.ServiceBus.Bridge.ClaimsServiceAgent calls (a server
+// that can't be had here): a WCF host of the ClaimsService contract over BasicHttpBinding, answering SubmitClaim
 // with a new claim id for each request.
 // Usage: ClaimsService.exe [address]; the address defaults to the ClaimsServiceAddress setting.
 using System;
