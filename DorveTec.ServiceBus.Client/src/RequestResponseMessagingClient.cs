@@ -67,7 +67,7 @@ namespace DorveTec.ServiceBus.Client
                 var receiveStart = DateTime.Now;
                 Logger.Instance.Debug(string.Format("Sending message to entity: {0}", Path));
                 Sender.Send(serviceBusMessage);
-                Logger.Instance.Debug(string.Format("Waiting for response"));
+                Logger.Instance.Debug("Waiting for response");
 
                 // The receiver is created after the send; this is safe because the queue
                 // already exists and holds any early reply.
@@ -76,14 +76,14 @@ namespace DorveTec.ServiceBus.Client
                 while (true)
                 {
                     // One-second receives let the loop check the timeout between polls.
-                    var message2 = receiver.Receive(new TimeSpan(0, 0, 0, 1));
+                    var responseMessage = receiver.Receive(new TimeSpan(0, 0, 0, 1));
 
-                    if (message2 == null)
+                    if (responseMessage == null)
                     {
                         var duration = DateTime.Now - receiveStart;
                         if (duration.TotalMilliseconds > _timeout.TotalMilliseconds)
                         {
-                            Logger.Instance.Warn(string.Format("The request timed out"));
+                            Logger.Instance.Warn("The request timed out");
                             throw new ClientTimeoutException("The call has timed out");
                         }
                     }
@@ -91,40 +91,40 @@ namespace DorveTec.ServiceBus.Client
                     {
                         var duration = DateTime.Now - receiveStart;
 
-                        var responseMessageType = message2.Label;
+                        var responseMessageType = responseMessage.Label;
 
                         Logger.Instance.Info(string.Format("Response received: Duration={0}ms, ID={1}, MessageType={2}",
-                                                           duration.TotalMilliseconds, message2.MessageId, responseMessageType));
+                                                           duration.TotalMilliseconds, responseMessage.MessageId, responseMessageType));
 
-                        var contentType2 = message2.ContentType;
+                        var responseContentType = responseMessage.ContentType;
 
                         //Check if the message is specified as being an error message
                         var isError = false;
-                        if (message2.Properties.ContainsKey("IsError"))
+                        if (responseMessage.Properties.ContainsKey("IsError"))
                         {
-                            var s = Convert.ToString(message2.Properties["IsError"]);
+                            var s = Convert.ToString(responseMessage.Properties["IsError"]);
                             isError = System.Boolean.Parse(s);
                         }
 
                         //If error then pump the properties out to exception
                         if (isError)
                         {
-                            var sr = new StreamReader(message2.GetBody<Stream>());
+                            var sr = new StreamReader(responseMessage.GetBody<Stream>());
                             var exception = new DorveTec.ServiceBus.Exceptions.ApplicationException(sr.ReadToEnd());
 
-                            if (message2.Properties.ContainsKey("ErrorId"))
-                                exception.ErrorId = (string)message2.Properties["ErrorId"];
+                            if (responseMessage.Properties.ContainsKey("ErrorId"))
+                                exception.ErrorId = (string)responseMessage.Properties["ErrorId"];
 
-                            if (message2.Properties.ContainsKey("ErrorSource"))
-                                exception.ErrorSource = (string)message2.Properties["ErrorSource"];
+                            if (responseMessage.Properties.ContainsKey("ErrorSource"))
+                                exception.ErrorSource = (string)responseMessage.Properties["ErrorSource"];
 
                             throw exception;
 
                         }
 
                         //Turn this into a stream
-                        var stream = message2.GetBody<Stream>();
-                        var format = Serializer.GetSerializationFormat(contentType2);
+                        var stream = responseMessage.GetBody<Stream>();
+                        var format = Serializer.GetSerializationFormat(responseContentType);
 
                         if (format == SerializationFormat.Undefined)
                             throw new DorveTec.ServiceBus.Exceptions.ApplicationException("Invalid serialization format");

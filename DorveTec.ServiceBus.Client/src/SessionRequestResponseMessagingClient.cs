@@ -53,7 +53,7 @@ namespace DorveTec.ServiceBus.Client
         /// </summary>
         public TResponse SendRequestResponse(TRequest message, Dictionary<string, object> properties = null)
         {
-            Logger.Instance.Debug(string.Format("Starting send request response"));
+            Logger.Instance.Debug("Starting send request response");
             var messageType = GetMessageType(message);
             var requestQueueSessionId = Guid.NewGuid().ToString();
 
@@ -67,10 +67,10 @@ namespace DorveTec.ServiceBus.Client
 
             try
             {
-                Logger.Instance.Debug(string.Format("Creating queue client"));
+                Logger.Instance.Debug("Creating queue client");
                 queueClient = Factory.CreateQueueClient(_responseQueuePath, ReceiveMode.ReceiveAndDelete);
 
-                Logger.Instance.Debug(string.Format("Opening session reciever"));
+                Logger.Instance.Debug("Opening session reciever");
                 // Accepting the session before the send guarantees the reply has a listener.
                 receiver = queueClient.AcceptMessageSession(requestQueueSessionId);
 
@@ -95,22 +95,22 @@ namespace DorveTec.ServiceBus.Client
                 var receiveStart = DateTime.Now;
                 Logger.Instance.Debug(string.Format("Sending message to entity: {0}", Path));
                 Sender.Send(serviceBusMessage);
-                Logger.Instance.Debug(string.Format("Waiting for response"));
+                Logger.Instance.Debug("Waiting for response");
 
                 while (true)
                 {
                     // One-second receives let the loop check the timeout between polls, so the
                     // real wait exceeds the timeout by about a second at most.
-                    var message2 = receiver.Receive(new TimeSpan(0, 0, 0, 1));
+                    var responseMessage = receiver.Receive(new TimeSpan(0, 0, 0, 1));
 
-                    if (message2 == null)
+                    if (responseMessage == null)
                     {
                         var duration = DateTime.Now - receiveStart;
                         // Elapsed time is measured from before the send, so the timeout covers the
                         // send, the service and the return trip.
                         if (duration.TotalMilliseconds > _timeout.TotalMilliseconds)
                         {
-                            Logger.Instance.Warn(string.Format("The request timed out"));
+                            Logger.Instance.Warn("The request timed out");
                             throw new ClientTimeoutException("The call has timed out");
                         }
 
@@ -119,42 +119,42 @@ namespace DorveTec.ServiceBus.Client
                     {
                         var duration = DateTime.Now - receiveStart;
 
-                        var responseMessageType = message2.Label;
+                        var responseMessageType = responseMessage.Label;
 
                         Logger.Instance.Info(string.Format("Response received: Duration={0}ms, ID={1}, MessageType={2}",
-                                                           duration.TotalMilliseconds, message2.MessageId, responseMessageType));
+                                                           duration.TotalMilliseconds, responseMessage.MessageId, responseMessageType));
 
-                        var contentType2 = message2.ContentType;
+                        var responseContentType = responseMessage.ContentType;
 
                         //Check if the message is specified as being an error message
                         var isError = false;
-                        if (message2.Properties.ContainsKey("IsError"))
+                        if (responseMessage.Properties.ContainsKey("IsError"))
                         {
-                            var s = Convert.ToString(message2.Properties["IsError"]);
+                            var s = Convert.ToString(responseMessage.Properties["IsError"]);
                             isError = System.Boolean.Parse(s);
                         }
 
                         //If error then pump the properties out to exception
                         if (isError)
                         {
-                            Logger.Instance.Debug(string.Format("Response is error"));
-                            var sr = new StreamReader(message2.GetBody<Stream>());
+                            Logger.Instance.Debug("Response is error");
+                            var sr = new StreamReader(responseMessage.GetBody<Stream>());
                             var exception = new DorveTec.ServiceBus.Exceptions.ApplicationException(sr.ReadToEnd());
 
-                            if (message2.Properties.ContainsKey("ErrorId"))
-                                exception.ErrorId = (string)message2.Properties["ErrorId"];
+                            if (responseMessage.Properties.ContainsKey("ErrorId"))
+                                exception.ErrorId = (string)responseMessage.Properties["ErrorId"];
 
-                            if (message2.Properties.ContainsKey("ErrorSource"))
-                                exception.ErrorSource = (string)message2.Properties["ErrorSource"];
+                            if (responseMessage.Properties.ContainsKey("ErrorSource"))
+                                exception.ErrorSource = (string)responseMessage.Properties["ErrorSource"];
 
-                            Logger.Instance.Error(string.Format("Error recieved"), exception);
+                            Logger.Instance.Error("Error recieved", exception);
                             throw exception;
 
                         }
 
                         //Turn this into a stream
-                        var stream = message2.GetBody<Stream>();
-                        var format = Serializer.GetSerializationFormat(contentType2);
+                        var stream = responseMessage.GetBody<Stream>();
+                        var format = Serializer.GetSerializationFormat(responseContentType);
 
                         if (format == SerializationFormat.Undefined)
                             throw new DorveTec.ServiceBus.Exceptions.ApplicationException("Invalid serialization format");
@@ -173,12 +173,12 @@ namespace DorveTec.ServiceBus.Client
             {
                 if (receiver != null)
                 {
-                    Logger.Instance.Debug(string.Format("Closing session"));
+                    Logger.Instance.Debug("Closing session");
                     receiver.Close();
                 }
                 if (queueClient != null)
                 {
-                    Logger.Instance.Debug(string.Format("Closing queue client"));
+                    Logger.Instance.Debug("Closing queue client");
                     queueClient.Close();
                 }
 

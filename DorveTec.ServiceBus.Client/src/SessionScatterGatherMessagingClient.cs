@@ -59,7 +59,7 @@ namespace DorveTec.ServiceBus.Client
         public ScatterGatherResponses<TResponse> SendScatterGather(TRequest message, int minimumResponses, Dictionary<string, object> properties = null)
         {
             var responses = new ScatterGatherResponses<TResponse>();
-            Logger.Instance.Debug(string.Format("Starting send request response"));
+            Logger.Instance.Debug("Starting send request response");
             var messageType = GetMessageType(message);
             // A fresh session id per call keeps concurrent calls' replies apart on the shared
             // response queue.
@@ -75,10 +75,10 @@ namespace DorveTec.ServiceBus.Client
 
             try
             {
-                Logger.Instance.Debug(string.Format("Creating queue client"));
+                Logger.Instance.Debug("Creating queue client");
                 queueClient = Factory.CreateQueueClient(_responseQueuePath, ReceiveMode.ReceiveAndDelete);
 
-                Logger.Instance.Debug(string.Format("Opening session reciever"));
+                Logger.Instance.Debug("Opening session reciever");
                 // The session is accepted before sending so no reply can arrive before a receiver
                 // holds the session.
                 receiver = queueClient.AcceptMessageSession(requestQueueSessionId);
@@ -104,20 +104,20 @@ namespace DorveTec.ServiceBus.Client
                 var receiveStart = DateTime.Now;
                 Logger.Instance.Debug(string.Format("Sending message to entity: {0}", Path));
                 Sender.Send(serviceBusMessage);
-                Logger.Instance.Debug(string.Format("Waiting for response"));
+                Logger.Instance.Debug("Waiting for response");
 
                 while (true)
                 {
                     // One-second receives let the loop check the timeout and the response count
                     // between polls, so the real wait can exceed the timeout by about a second.
-                    var message2 = receiver.Receive(new TimeSpan(0, 0, 0, 1));
+                    var responseMessage = receiver.Receive(new TimeSpan(0, 0, 0, 1));
 
-                    if (message2 == null)
+                    if (responseMessage == null)
                     {
                         var duration = DateTime.Now - receiveStart;
                         if (duration.TotalMilliseconds > _timeout.TotalMilliseconds)
                         {
-                            Logger.Instance.Info(string.Format("The request timed out so returning what ever responses have returned"));
+                            Logger.Instance.Info("The request timed out so returning what ever responses have returned");
                             break;
                         }
 
@@ -125,7 +125,7 @@ namespace DorveTec.ServiceBus.Client
                         // collected; with minimumResponses 0 the first idle second ends the call.
                         if (responses.NoResponses >= minimumResponses)
                         {
-                            Logger.Instance.Debug(string.Format("There is nothing else on the queue and we will return what we have"));
+                            Logger.Instance.Debug("There is nothing else on the queue and we will return what we have");
                             break;
                         }
                     }
@@ -133,18 +133,18 @@ namespace DorveTec.ServiceBus.Client
                     {
                         var duration = DateTime.Now - receiveStart;
 
-                        var responseMessageType = message2.Label;
+                        var responseMessageType = responseMessage.Label;
 
                         Logger.Instance.Info(string.Format("Response received: Duration={0}ms, ID={1}, MessageType={2}",
-                                                           duration.TotalMilliseconds, message2.MessageId, responseMessageType));
+                                                           duration.TotalMilliseconds, responseMessage.MessageId, responseMessageType));
 
-                        var contentType2 = message2.ContentType;
+                        var responseContentType = responseMessage.ContentType;
 
                         //Check if the message is specified as being an error message
                         var isError = false;
-                        if (message2.Properties.ContainsKey("IsError"))
+                        if (responseMessage.Properties.ContainsKey("IsError"))
                         {
-                            var s = Convert.ToString(message2.Properties["IsError"]);
+                            var s = Convert.ToString(responseMessage.Properties["IsError"]);
                             // Boolean.Parse throws on anything but "True" or "False", so a
                             // malformed flag fails the whole call.
                             isError = System.Boolean.Parse(s);
@@ -153,26 +153,26 @@ namespace DorveTec.ServiceBus.Client
                         //If error then pump the properties out to exception
                         if (isError)
                         {
-                            Logger.Instance.Debug(string.Format("Response is error"));
-                            var sr = new StreamReader(message2.GetBody<Stream>());
+                            Logger.Instance.Debug("Response is error");
+                            var sr = new StreamReader(responseMessage.GetBody<Stream>());
                             var exception = new DorveTec.ServiceBus.Exceptions.ApplicationException(sr.ReadToEnd());
 
-                            if (message2.Properties.ContainsKey("ErrorId"))
-                                exception.ErrorId = (string)message2.Properties["ErrorId"];
+                            if (responseMessage.Properties.ContainsKey("ErrorId"))
+                                exception.ErrorId = (string)responseMessage.Properties["ErrorId"];
 
-                            if (message2.Properties.ContainsKey("ErrorSource"))
-                                exception.ErrorSource = (string)message2.Properties["ErrorSource"];
+                            if (responseMessage.Properties.ContainsKey("ErrorSource"))
+                                exception.ErrorSource = (string)responseMessage.Properties["ErrorSource"];
 
-                            Logger.Instance.Error(string.Format("Error recieved"), exception);
+                            Logger.Instance.Error("Error recieved", exception);
                             throw exception;
 
                         }
 
                         //Turn this into a stream
-                        var stream = message2.GetBody<Stream>();
+                        var stream = responseMessage.GetBody<Stream>();
                         // The format comes from the reply's ContentType, not this client's Format,
                         // so replies may use a different serializer.
-                        var format = Serializer.GetSerializationFormat(contentType2);
+                        var format = Serializer.GetSerializationFormat(responseContentType);
 
                         if (format == SerializationFormat.Undefined)
                             throw new DorveTec.ServiceBus.Exceptions.ApplicationException("Invalid serialization format");
@@ -187,14 +187,14 @@ namespace DorveTec.ServiceBus.Client
             {
                 if (receiver != null)
                 {
-                    Logger.Instance.Debug(string.Format("Closing session"));
+                    Logger.Instance.Debug("Closing session");
                     // Closing the session releases its lock on the response queue for later
                     // callers.
                     receiver.Close();
                 }
                 if (queueClient != null)
                 {
-                    Logger.Instance.Debug(string.Format("Closing queue client"));
+                    Logger.Instance.Debug("Closing queue client");
                     queueClient.Close();
                 }
             }
