@@ -40,10 +40,10 @@ namespace DorveTec.ServiceBus.Client.MEP
             {
                 throw new DorveTec.ServiceBus.Exceptions.ApplicationException(String.Format("There is no settings for client name {0}", clientName));
             }
-            var conectionString = ConfigurationManager.ConnectionStrings[Config.ConnectionString].ConnectionString;
+            var connectionString = ConfigurationManager.ConnectionStrings[Config.ConnectionString].ConnectionString;
             
-            ConnectionString = conectionString;
-            Factory = MessagingFactoryManager.GetMessagingFactory(conectionString);
+            ConnectionString = connectionString;
+            Factory = MessagingFactoryManager.GetMessagingFactory(connectionString);
             Sender = Factory.CreateMessageSender(Config.SendToMessagingEntity);
             Format = Config.SerializationFormat;
             Path = Config.SendToMessagingEntity;

@@ -60,10 +60,7 @@ namespace DorveTec.ServiceBus.Client.MEP
             // time.
             if (ScheduledEnqueueTime != null)
             {
-                if (ScheduledEnqueueTime != null)
-                {
-                    requestMessage.ScheduledEnqueueTimeUtc = ScheduledEnqueueTime.Value;
-                }
+                requestMessage.ScheduledEnqueueTimeUtc = ScheduledEnqueueTime.Value;
             }
 
             var myRequestMessage = new MyBrokeredMessage(requestMessage);
@@ -87,9 +84,8 @@ namespace DorveTec.ServiceBus.Client.MEP
         {
             Logger.Instance.Debug("Starting send request");
 
-            var requestStream = message;
-            Logger.LogMessageBody(requestStream);
-            var requestMessage = new BrokeredMessage(requestStream, false);
+            Logger.LogMessageBody(message);
+            var requestMessage = new BrokeredMessage(message, false);
 
             var myRequestMessage = new MyBrokeredMessage(requestMessage);
             myRequestMessage.MessageFormat = Serializer.GetContentType(Config.SerializationFormat);

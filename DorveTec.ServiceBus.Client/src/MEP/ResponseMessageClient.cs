@@ -75,9 +75,8 @@ namespace DorveTec.ServiceBus.Client.MEP
         {
             Logger.Instance.Debug("Starting send request");
 
-            var responseStream = message;
-            Logger.LogMessageBody(responseStream);
-            var responseMessage = new BrokeredMessage(responseStream, false);
+            Logger.LogMessageBody(message);
+            var responseMessage = new BrokeredMessage(message, false);
 
             var myResponseMessage = new MyBrokeredMessage(responseMessage);
             myResponseMessage.MessageFormat = Serializer.GetContentType(Format);

@@ -153,9 +153,8 @@ namespace DorveTec.ServiceBus.Client.MEP
         {
             Logger.Instance.Debug("Starting send request response");
 
-            var requestStream = message;
-            Logger.LogMessageBody(requestStream);
-            var requestMessage = new BrokeredMessage(requestStream, false);
+            Logger.LogMessageBody(message);
+            var requestMessage = new BrokeredMessage(message, false);
             var myRequestMessage = new MyBrokeredMessage(requestMessage);
             myRequestMessage.MessageFormat = Serializer.GetContentType(Config.SerializationFormat);
             myRequestMessage.MessageType = messageType;
