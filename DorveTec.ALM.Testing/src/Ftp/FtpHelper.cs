@@ -45,9 +45,9 @@ namespace DorveTec.ALM.Testing.Ftp
                 // Fails here if the path does not exist, before any listing is read.
                 conn.SetWorkingDirectory(path);
 
-                var listT = conn.GetListing(path);
+                var listItems = conn.GetListing(path);
 
-                listing.AddRange(listT.Select(ftpFile => ftpFile.FullName));
+                listing.AddRange(listItems.Select(ftpFile => ftpFile.FullName));
             }
             return listing;
         }

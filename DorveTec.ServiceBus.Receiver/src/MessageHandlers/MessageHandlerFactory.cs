@@ -134,10 +134,10 @@ namespace DorveTec.ServiceBus.Receiver.MessageHandlers
         {
             // With no handlers section configured, every type falls through to MEF.
             if (ServiceBusConfiguration.Current.MessageHandlers == null) return null;
-            var messageHandlerISection = ServiceBusConfiguration.Current.MessageHandlers[messageType];
+            var messageHandlerSection = ServiceBusConfiguration.Current.MessageHandlers[messageType];
             // A configured entry with a type name that does not resolve throws rather than falling
             // back to MEF.
-            return messageHandlerISection == null ? null : CreateHandler(messageHandlerISection.FullClassName);
+            return messageHandlerSection == null ? null : CreateHandler(messageHandlerSection.FullClassName);
         }
 
         /// <summary>
