@@ -10,8 +10,6 @@ namespace Fenvilor.ServiceBus.Bridge.ClaimsServiceAgent {
         
         [System.Runtime.Serialization.OptionalFieldAttribute()]
         private string CustomerNameField;
-        
-        private System.ComponentModel.PropertyChangedEventHandler propertyChangedField;
 
         [global::System.ComponentModel.BrowsableAttribute(false)]
         public System.Runtime.Serialization.ExtensionDataObject ExtensionData {
@@ -36,31 +34,10 @@ namespace Fenvilor.ServiceBus.Bridge.ClaimsServiceAgent {
             }
         }
         
-        public event System.ComponentModel.PropertyChangedEventHandler PropertyChanged {
-            add {
-                System.ComponentModel.PropertyChangedEventHandler handler = this.propertyChangedField;
-                System.ComponentModel.PropertyChangedEventHandler propertyChanged;
-                do {
-                    propertyChanged = handler;
-                    System.ComponentModel.PropertyChangedEventHandler propertyChanged2 = ((System.ComponentModel.PropertyChangedEventHandler)(global::System.Delegate.Combine(propertyChanged, value)));
-                    handler = global::System.Threading.Interlocked.CompareExchange(ref this.propertyChangedField, propertyChanged2, propertyChanged);
-                }
-                while ((object)handler != propertyChanged);
-            }
-            remove {
-                System.ComponentModel.PropertyChangedEventHandler handler = this.propertyChangedField;
-                System.ComponentModel.PropertyChangedEventHandler propertyChanged;
-                do {
-                    propertyChanged = handler;
-                    System.ComponentModel.PropertyChangedEventHandler propertyChanged2 = ((System.ComponentModel.PropertyChangedEventHandler)(global::System.Delegate.Remove(propertyChanged, value)));
-                    handler = global::System.Threading.Interlocked.CompareExchange(ref this.propertyChangedField, propertyChanged2, propertyChanged);
-                }
-                while ((object)handler != propertyChanged);
-            }
-        }
+        public event System.ComponentModel.PropertyChangedEventHandler PropertyChanged;
         
         protected void RaisePropertyChanged(string propertyName) {
-            System.ComponentModel.PropertyChangedEventHandler propertyChanged = this.propertyChangedField;
+            System.ComponentModel.PropertyChangedEventHandler propertyChanged = this.PropertyChanged;
             if ((propertyChanged != null)) {
                 propertyChanged(this, new System.ComponentModel.PropertyChangedEventArgs(propertyName));
             }
@@ -78,8 +55,6 @@ namespace Fenvilor.ServiceBus.Bridge.ClaimsServiceAgent {
         
         [System.Runtime.Serialization.OptionalFieldAttribute()]
         private string ClaimIdField;
-        
-        private System.ComponentModel.PropertyChangedEventHandler propertyChangedField;
 
         [global::System.ComponentModel.BrowsableAttribute(false)]
         public System.Runtime.Serialization.ExtensionDataObject ExtensionData {
@@ -104,31 +79,10 @@ namespace Fenvilor.ServiceBus.Bridge.ClaimsServiceAgent {
             }
         }
         
-        public event System.ComponentModel.PropertyChangedEventHandler PropertyChanged {
-            add {
-                System.ComponentModel.PropertyChangedEventHandler handler = this.propertyChangedField;
-                System.ComponentModel.PropertyChangedEventHandler propertyChanged;
-                do {
-                    propertyChanged = handler;
-                    System.ComponentModel.PropertyChangedEventHandler propertyChanged2 = ((System.ComponentModel.PropertyChangedEventHandler)(global::System.Delegate.Combine(propertyChanged, value)));
-                    handler = global::System.Threading.Interlocked.CompareExchange(ref this.propertyChangedField, propertyChanged2, propertyChanged);
-                }
-                while ((object)handler != propertyChanged);
-            }
-            remove {
-                System.ComponentModel.PropertyChangedEventHandler handler = this.propertyChangedField;
-                System.ComponentModel.PropertyChangedEventHandler propertyChanged;
-                do {
-                    propertyChanged = handler;
-                    System.ComponentModel.PropertyChangedEventHandler propertyChanged2 = ((System.ComponentModel.PropertyChangedEventHandler)(global::System.Delegate.Remove(propertyChanged, value)));
-                    handler = global::System.Threading.Interlocked.CompareExchange(ref this.propertyChangedField, propertyChanged2, propertyChanged);
-                }
-                while ((object)handler != propertyChanged);
-            }
-        }
+        public event System.ComponentModel.PropertyChangedEventHandler PropertyChanged;
         
         protected void RaisePropertyChanged(string propertyName) {
-            System.ComponentModel.PropertyChangedEventHandler propertyChanged = this.propertyChangedField;
+            System.ComponentModel.PropertyChangedEventHandler propertyChanged = this.PropertyChanged;
             if ((propertyChanged != null)) {
                 propertyChanged(this, new System.ComponentModel.PropertyChangedEventArgs(propertyName));
             }
